@@ -82,7 +82,7 @@ public class QuartzJobRunner : JobBase
                         _logger.Debug("{QuartzJob} with id {JobId} was already locked. Skipping execution.", context.JobDetail.Description, ((JobBase)job).JobId);
                         // Thrown so the skip goes through HandleError and the listener, which log
                         // it at a low level.
-                        throw new LockedException(((JobBase)job).JobId, context.JobInstance.GetType());
+                        throw new LockedException(((JobBase)job).JobId, job.GetType());
                     }
                 }
 

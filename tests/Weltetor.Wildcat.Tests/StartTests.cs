@@ -100,7 +100,7 @@ public class StartTests
         Assert.Empty(_runCultures);
         var skipped = ProbeEvents("{QuartzJob} got locked excetpion: {@LockedException}").First();
         Assert.Equal(LogEventLevel.Warning, skipped.Level);
-        Assert.IsType<LockedException>(skipped.Exception);
+        Assert.Equal(typeof(ProbeJob), Assert.IsType<LockedException>(skipped.Exception).ObjectType);
         Assert.Equal(LogEventLevel.Debug, ProbeEvents("Job {QuartzJob} was executed with error, run time {QuartzJobRunTime}").First().Level);
 
         held.Dispose();
