@@ -18,18 +18,18 @@ namespace Weltetor.Wildcat.Quartz;
 public class QuartzJobRunner : JobBase
 {
     private readonly IServiceProvider _serviceProvider;
-    private readonly IQuartzJobGauge _quartzJob;
+    private readonly IQuartzJobGauge _quartzJobGauge;
     private readonly ILockManager _lockManager;
 
     public QuartzJobRunner(
         IServiceProvider serviceProvider,
-        IQuartzJobGauge quartzJob,
+        IQuartzJobGauge quartzJobGauge,
         ILogger logger,
         ILockManager lockManager
         ) : base(logger)
     {
         _serviceProvider = serviceProvider;
-        _quartzJob = quartzJob;
+        _quartzJobGauge = quartzJobGauge;
         _lockManager = lockManager;
     }
 
@@ -44,7 +44,7 @@ public class QuartzJobRunner : JobBase
         {
             // Paired with Finish in the outer finally, so the gauge is closed even if scope or job
             // resolution throws.
-            _quartzJob.Start(context.JobDetail.Description);
+            _quartzJobGauge.Start(context.JobDetail.Description);
 
             using var scope = _serviceProvider.CreateScope();
 
@@ -116,7 +116,7 @@ public class QuartzJobRunner : JobBase
         }
         finally
         {
-            _quartzJob.Finish(context.JobDetail.Description);
+            _quartzJobGauge.Finish(context.JobDetail.Description);
         }
 
     }

@@ -21,16 +21,16 @@ namespace Weltetor.Wildcat.Core.Api.Quartz
 
         private readonly ICorrelationContextAccessor _correlationContextAccessor;
         private readonly IServiceProvider _serviceProvider;
-        private readonly IQuartzJobGauge _quartzJob;
+        private readonly IQuartzJobGauge _quartzJobGauge;
 
         public QuartzJobRunner(
             ICorrelationContextAccessor correlationContextAccessor,
             IServiceProvider serviceProvider,
-            IQuartzJobGauge quartzJob)
+            IQuartzJobGauge quartzJobGauge)
         {
             _correlationContextAccessor = correlationContextAccessor;
             _serviceProvider = serviceProvider;
-            _quartzJob = quartzJob;
+            _quartzJobGauge = quartzJobGauge;
         }
 
         public async Task Execute(IJobExecutionContext context)
@@ -44,7 +44,7 @@ namespace Weltetor.Wildcat.Core.Api.Quartz
                 {
                     // Finish sits in finally so the gauge is closed even if resolving or running
                     // the job throws.
-                    _quartzJob.Start(context.JobDetail.Description);
+                    _quartzJobGauge.Start(context.JobDetail.Description);
 
                     using (var scope = _serviceProvider.CreateScope())
                     {
@@ -63,7 +63,7 @@ namespace Weltetor.Wildcat.Core.Api.Quartz
                 }
                 finally
                 {
-                    _quartzJob.Finish(context.JobDetail.Description);
+                    _quartzJobGauge.Finish(context.JobDetail.Description);
                 }
             }
         }
